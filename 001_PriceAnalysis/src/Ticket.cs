@@ -203,11 +203,14 @@ namespace PriceAnalysis
                     // The result is measured from AgreementPrice, the price the server filled at,
                     // not OrderPrice. A BUY at 100 closed at 105 with volume 2 gives 10. A SELL at
                     // the same prices gives -10.
-                    case OrderCmdEnum.BUY:
+                    case OrderCmdEnum.Buy:
+                    case OrderCmdEnum.BuyLimit:
+                    case OrderCmdEnum.BuyStop:
                         return (_closePrice - _agreementPrice) * _volum;
-                    case OrderCmdEnum.SELL:
+                    case OrderCmdEnum.Sel:
+                    case OrderCmdEnum.SellLimit:
+                    case OrderCmdEnum.SellStop:
                         return (_agreementPrice - _closePrice) * _volum;
-                    // Any other command gives zero even when the ticket is closed.
                     default:
                         return 0;
                 }

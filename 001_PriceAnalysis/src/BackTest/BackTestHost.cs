@@ -64,13 +64,13 @@ namespace PriceAnalysis.BackTest
         }
 
         /// <summary>
-        /// New tickets start in Order status and are only filled by UpdateTicket on the next
+        /// New tickets start in OrderRequest status and are only filled by UpdateTicket on the next
         /// simulated day step, never at the moment they are sent.
         /// </summary>
         public ITicket SendOrder(string symbole, OrderCmdEnum cmd, int vol, double price, double stopRelativePrice, double takeRelativePrice)
         {
             Ticket ticket = new Ticket();
-            ticket.Status = ETicketSts.Order;
+            ticket.Status = ETicketSts.OrderRequest;
             ticket.Symbole = symbole;
             ticket.OrderCommand = cmd;
             ticket.Volum = vol;
@@ -85,19 +85,19 @@ namespace PriceAnalysis.BackTest
 
         public void CloseOrder(ITicket ticket)
         {
-            // An unfilled order is simply removed; a filled one is only marked CloseOrder and is
+            // An unfilled order is simply removed; a filled one is only marked CloseRequest and is
             // closed at the next day's open by UpdateTicket.
-            if (ticket.Status == ETicketSts.Order)
+            if (ticket.Status == ETicketSts.OrderRequest)
             {
                 _tikets.Collection.Remove(ticket as Ticket);
             }
-            else if (ticket.Status == ETicketSts.Contracted)
+            else if (ticket.Status == ETicketSts.Position)
             {
                 var list = _tikets.Collection.Where(x => x.Equals(ticket));
                 if (list.Any())
                 {
                     Ticket res = _tikets.Collection.Where(x => x.Equals(ticket)).First();
-                    res.Status = ETicketSts.CloseOrder;
+                    res.Status = ETicketSts.CloseRequest;
                 }
             }
         }
@@ -147,7 +147,7 @@ namespace PriceAnalysis.BackTest
 
                     // The model acts first and tickets are processed afterwards, so orders placed
                     // during Update are evaluated against the same day's prices.
-                    UpdateTicket();
+                    UpdateTicket(_tikets, _price, _curDate);
 
                     // Every calendar day is stepped, weekends included; what a missing price
                     // returns depends on BackTestPrice.
@@ -182,8 +182,9 @@ namespace PriceAnalysis.BackTest
         /// <summary>
         /// Processes each ticket in a fixed order: fill, stop loss, take profit, then requested
         /// close. A ticket filled today can therefore also hit its stop or take on the same day.
+        /// Shared with ForwardTestHost; the parameters keep the names of the fields they replace.
         /// </summary>
-        private void UpdateTicket()
+        internal static void UpdateTicket(TicketCollection _tikets, IPrice _price, DateTime _curDate)
         {
             double pb1 = 0;
             double pb2 = 0;
@@ -193,22 +194,22 @@ namespace PriceAnalysis.BackTest
             {
                 #region 約定処理
 
-                if (ticket.Status == ETicketSts.Order)
+                if (ticket.Status == ETicketSts.OrderRequest)
                 {
                     switch (ticket.OrderCommand)
                     {
-                        case OrderCmdEnum.BaiOP:
-                        case OrderCmdEnum.UriOP:
+                        case OrderCmdEnum.Buy:
+                        case OrderCmdEnum.Sel:
                             {
                                 //成行注文は寄値で約定
                                 pb1 = _price.GetData(ticket.Symbole, DataTypeEnum.Open, 0);
                                 ticket.AgreementPrice = pb1;
                                 ticket.OrderDate = new DateTime(_curDate.Ticks);
-                                ticket.Status = ETicketSts.Contracted;
+                                ticket.Status = ETicketSts.Position;
                                 break;
                             }
-                        case OrderCmdEnum.BaiLP:
-                        case OrderCmdEnum.StopLoss:
+                        case OrderCmdEnum.BuyLimit:
+                        case OrderCmdEnum.SellStop:
                             {
                                 //指値買・ストップロス売はオープンが指値と等しいか小さい時は寄値で約定する
                                 pb1 = _price.GetData(ticket.Symbole, DataTypeEnum.Open, 0);
@@ -223,18 +224,18 @@ namespace PriceAnalysis.BackTest
                                 {
                                     ticket.AgreementPrice = pb1;
                                     ticket.OrderDate = new DateTime(_curDate.Ticks);
-                                    ticket.Status = ETicketSts.Contracted;
+                                    ticket.Status = ETicketSts.Position;
                                 }
                                 else if (pb2 <= ticket.OrderPrice && ticket.OrderPrice <= pb3)
                                 {
                                     ticket.AgreementPrice = ticket.OrderPrice;
                                     ticket.OrderDate = new DateTime(_curDate.Ticks);
-                                    ticket.Status = ETicketSts.Contracted;
+                                    ticket.Status = ETicketSts.Position;
                                 }
                                 break;
                             }
-                        case OrderCmdEnum.UriLP:
-                        case OrderCmdEnum.BaiStopLoss:
+                        case OrderCmdEnum.SellLimit:
+                        case OrderCmdEnum.BuyStop:
                             {
                                 //指値売・ストップロス買はオープンが指値と等しいか大きい時は寄値で約定する
                                 pb1 = _price.GetData(ticket.Symbole, DataTypeEnum.Open, 0);
@@ -247,14 +248,14 @@ namespace PriceAnalysis.BackTest
                                     //価格の方が小さい時は現在値で
                                     ticket.AgreementPrice = pb1;
                                     ticket.OrderDate = new DateTime(_curDate.Ticks);
-                                    ticket.Status = ETicketSts.Contracted;
+                                    ticket.Status = ETicketSts.Position;
                                 }
                                 else if (pb2 <= ticket.OrderPrice && ticket.OrderPrice <= pb3)
                                 {
                                     //価格が範囲内の時は指値価値
                                     ticket.AgreementPrice = ticket.OrderPrice;
                                     ticket.OrderDate = new DateTime(_curDate.Ticks);
-                                    ticket.Status = ETicketSts.Contracted;
+                                    ticket.Status = ETicketSts.Position;
                                 }
                                 break;
                             }
@@ -270,7 +271,7 @@ namespace PriceAnalysis.BackTest
                 // plus the relative value, so a long position needs a negative value, e.g. 100 +
                 // (-5) = 95.
                 if (ticket.StopRelativePrice != 0
-                    && ticket.Status == ETicketSts.Contracted)
+                    && ticket.Status == ETicketSts.Position)
                 {
                     pb1 = _price.GetData(ticket.Symbole, DataTypeEnum.Open, 0);
                     pb2 = _price.GetData(ticket.Symbole, DataTypeEnum.Low, 0);
@@ -279,9 +280,9 @@ namespace PriceAnalysis.BackTest
                     double stopValue = ticket.AgreementPrice + ticket.StopRelativePrice;
                     switch (ticket.OrderCommand)
                     {
-                        case OrderCmdEnum.BaiOP:
-                        case OrderCmdEnum.BaiLP:
-                        case OrderCmdEnum.BaiStopLoss:
+                        case OrderCmdEnum.Buy:
+                        case OrderCmdEnum.BuyLimit:
+                        case OrderCmdEnum.BuyStop:
                             {
                                 //ストップロス売りのため現在値の方が小さい場合は現在値、
                                 //ストップ値が範囲内の時はストップ値
@@ -289,19 +290,19 @@ namespace PriceAnalysis.BackTest
                                 {
                                     ticket.ClosePrice = pb1;
                                     ticket.CloseDate = new DateTime(_curDate.Ticks);
-                                    ticket.Status = ETicketSts.CloseContract;
+                                    ticket.Status = ETicketSts.Closed;
                                 }
                                 else if (pb2 <= stopValue && stopValue <= pb3)
                                 {
                                     ticket.ClosePrice = stopValue;
                                     ticket.CloseDate = new DateTime(_curDate.Ticks);
-                                    ticket.Status = ETicketSts.CloseContract;
+                                    ticket.Status = ETicketSts.Closed;
                                 }
                                 break;
                             }
-                        case OrderCmdEnum.UriOP:
-                        case OrderCmdEnum.UriLP:
-                        case OrderCmdEnum.StopLoss:
+                        case OrderCmdEnum.Sel:
+                        case OrderCmdEnum.SellLimit:
+                        case OrderCmdEnum.SellStop:
                             {
                                 //ストップロス買いのため現在値の方が大きい場合は現在値、
                                 //ストップ値が範囲内の時はストップ値
@@ -309,13 +310,13 @@ namespace PriceAnalysis.BackTest
                                 {
                                     ticket.ClosePrice = pb1;
                                     ticket.CloseDate = new DateTime(_curDate.Ticks);
-                                    ticket.Status = ETicketSts.CloseContract;
+                                    ticket.Status = ETicketSts.Closed;
                                 }
                                 else if (pb2 <= stopValue && stopValue <= pb3)
                                 {
                                     ticket.ClosePrice = stopValue;
                                     ticket.CloseDate = new DateTime(_curDate.Ticks);
-                                    ticket.Status = ETicketSts.CloseContract;
+                                    ticket.Status = ETicketSts.Closed;
                                 }
                                 break;
                             }
@@ -328,7 +329,7 @@ namespace PriceAnalysis.BackTest
                 // Stop loss is checked first, so when both levels fall inside the same day's range
                 // the stop wins, because a closed ticket is no longer Contracted.
                 if (ticket.TakeRelativePrice != 0
-                    && ticket.Status == ETicketSts.Contracted)
+                    && ticket.Status == ETicketSts.Position)
                 {
                     pb1 = _price.GetData(ticket.Symbole, DataTypeEnum.Open, 0);
                     pb2 = _price.GetData(ticket.Symbole, DataTypeEnum.Low, 0);
@@ -339,9 +340,9 @@ namespace PriceAnalysis.BackTest
                     Double takeValue = ticket.AgreementPrice + ticket.TakeRelativePrice;
                     switch (ticket.OrderCommand)
                     {
-                        case OrderCmdEnum.BaiOP:
-                        case OrderCmdEnum.BaiLP:
-                        case OrderCmdEnum.BaiStopLoss:
+                        case OrderCmdEnum.Buy:
+                        case OrderCmdEnum.BuyLimit:
+                        case OrderCmdEnum.BuyStop:
                             {
                                 //Take売りのため現在値の方が大きい場合は現在値、
                                 //Take値が範囲内の時はTake値
@@ -349,19 +350,19 @@ namespace PriceAnalysis.BackTest
                                 {
                                     ticket.ClosePrice = pb1;
                                     ticket.CloseDate = new DateTime(_curDate.Ticks);
-                                    ticket.Status = ETicketSts.CloseContract;
+                                    ticket.Status = ETicketSts.Closed;
                                 }
                                 else if (pb2 <= takeValue && takeValue <= pb3)
                                 {
                                     ticket.ClosePrice = takeValue;
                                     ticket.CloseDate = new DateTime(_curDate.Ticks);
-                                    ticket.Status = ETicketSts.CloseContract;
+                                    ticket.Status = ETicketSts.Closed;
                                 }
                                 break;
                             }
-                        case OrderCmdEnum.UriOP:
-                        case OrderCmdEnum.UriLP:
-                        case OrderCmdEnum.StopLoss:
+                        case OrderCmdEnum.Sel:
+                        case OrderCmdEnum.SellLimit:
+                        case OrderCmdEnum.SellStop:
                             {
                                 //Take買いのため現在値の方が小さい場合は現在値、
                                 //Take値が範囲内の時はTake値
@@ -369,13 +370,13 @@ namespace PriceAnalysis.BackTest
                                 {
                                     ticket.ClosePrice = pb1;
                                     ticket.CloseDate = new DateTime(_curDate.Ticks);
-                                    ticket.Status = ETicketSts.CloseContract;
+                                    ticket.Status = ETicketSts.Closed;
                                 }
                                 else if (pb2 <= takeValue && takeValue <= pb3)
                                 {
                                     ticket.ClosePrice = takeValue;
                                     ticket.CloseDate = new DateTime(_curDate.Ticks);
-                                    ticket.Status = ETicketSts.CloseContract;
+                                    ticket.Status = ETicketSts.Closed;
                                 }
                                 break;
                             }
@@ -386,11 +387,11 @@ namespace PriceAnalysis.BackTest
                 #region クローズ約定
 
                 // A close requested through CloseOrder is filled at the next processed day's open.
-                if (ticket.Status == ETicketSts.CloseOrder)
+                if (ticket.Status == ETicketSts.CloseRequest)
                 {
                     ticket.CloseDate = _curDate;
                     ticket.ClosePrice = _price.GetData(ticket.Symbole, DataTypeEnum.Open, 0);
-                    ticket.Status = ETicketSts.CloseContract;
+                    ticket.Status = ETicketSts.Closed;
 
                 }
 

@@ -17,6 +17,13 @@ namespace PriceAnalysis.ForwardTest
         /// </summary>
         public enum ExecStatusEnum { Init, Exec, Completed };
         private ExecStatusEnum _execStatus = ExecStatusEnum.Init;
+        /// <summary>
+        /// 処理状況
+        /// </summary>
+        public ExecStatusEnum ExecStatus
+        {
+            get { return _execStatus; }
+        }
 
         private List<ForwardTestItem> _fowardTestItems = new List<ForwardTestItem>();
         /// <summary>

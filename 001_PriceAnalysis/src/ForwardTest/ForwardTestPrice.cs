@@ -20,6 +20,14 @@ namespace PriceAnalysis.ForwardTest
       }
     }
 
+    /// <summary>
+    /// 現在時刻（バックテストでは試験日）
+    /// </summary>
+    protected virtual DateTime Now
+    {
+      get { return DateTime.Now; }
+    }
+
     #region コンストラクタ
     public ForwardTestPrice(PriceItemCollection prices)
     {
@@ -42,8 +50,8 @@ namespace PriceAnalysis.ForwardTest
       List<double> result = new List<double>();
 
       // shift is in calendar days back from now, not in trading rows.
-      DateTime fromDate = DateTime.Now.AddDays(-shift);
-      DateTime toDate = DateTime.Now;
+      DateTime fromDate = Now.AddDays(-shift);
+      DateTime toDate = Now;
 
       List<PriceData> actualPrices = new List<PriceData>();
       // The window is widened one day at a time, up to 1000 tries, until exactly count rows come
@@ -60,31 +68,31 @@ namespace PriceAnalysis.ForwardTest
         double value = 0;
         switch (type)
         {
-          case DataTypeEnum.Hi:
+          case DataTypeEnum.High:
             value = itm.Hi;
             result.Add(value);
             break;
-          case DataTypeEnum.Lo:
+          case DataTypeEnum.Low:
             value = itm.Lo;
             result.Add(value);
             break;
-          case DataTypeEnum.Op:
+          case DataTypeEnum.Open:
             value = itm.Op;
             result.Add(value);
             break;
-          case DataTypeEnum.Cl:
+          case DataTypeEnum.Close:
             value = itm.Cl;
             result.Add(value);
             break;
-          case DataTypeEnum.Adj:
+          case DataTypeEnum.Ajust:
             value = itm.Adj;
             result.Add(value);
             break;
-          case DataTypeEnum.Vol:
+          case DataTypeEnum.Volume:
             value = itm.Vol;
             result.Add(value);
             break;
-          case DataTypeEnum.Med:
+          case DataTypeEnum.Median:
             // Med is the midpoint of high and low. For example, a high of 110 and a low of 100
             // gives 105.
             value = (itm.Hi + itm.Lo) / 2;

@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PulginModelLib;
+using PriceAnalysis.BackTest;
+
+namespace PriceAnalysis.ForwardTest
+{
+    /// <summary>
+    /// 一つのモデルを最新の価格で動かすホスト。注文はBackTestHostと同じ規則で約定する
+    /// </summary>
+    public class ForwardTestHost : IHost
+    {
+        public string Name { get { return _model.Name; } }
+
+        public TicketCollection Tickets { get { return _tikets; } }
+
+        private IModel _model;
+        private ForwardTestPrice _price;
+        private ParameterCollection _params = new ParameterCollection();
+        private TicketCollection _tikets = new TicketCollection();
+
+        public ForwardTestHost(IModel model, ForwardTestPrice price)
+        {
+            _model = model;
+            _price = price;
+            _model.Initialize(this);
+        }
+
+        public IPrice Price
+        {
+            get { return _price; }
+        }
+
+        public IParameterCollection PrameterCollection
+        {
+            get { return _params; }
+        }
+
+        public ITicket SendOrder(string symbole, OrderCmdEnum cmd, int vol, double price, double stopRelativePrice, double takeRelativePrice)
+        {
+            var ticket = new Ticket()
+            {
+                Status = ETicketSts.OrderRequest,
+                Symbole = symbole,
+                OrderCommand = cmd,
+                Volum = vol,
+                OrderPrice = price,
+                StopRelativePrice = stopRelativePrice,
+                TakeRelativePrice = takeRelativePrice
+            };
+            _tikets.Collection.Add(ticket);
+            return ticket;
+        }
+
+        public void CloseOrder(ITicket ticket)
+        {
+            if (ticket.Status == ETicketSts.OrderRequest)
+            {
+                _tikets.Collection.Remove(ticket as Ticket);
+            }
+            else if (ticket.Status == ETicketSts.Position)
+            {
+                ((Ticket)ticket).Status = ETicketSts.CloseRequest;
+            }
+        }
+
+        public List<ITicket> GetTickets(ETicketSts status)
+        {
+            return _tikets.Collection.Where(x => x.Status == status).Select(x => x as ITicket).ToList();
+        }
+
+        /// <summary>
+        /// モデルを実行してから、最新の価格で注文を処理する
+        /// </summary>
+        public void Update()
+        {
+            _model.Update();
+            BackTestHost.UpdateTicket(_tikets, _price, DateTime.Now);
+        }
+    }
+}

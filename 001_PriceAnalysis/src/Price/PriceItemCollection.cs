@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+
+namespace PriceAnalysis.Price
+{
+    /// <summary>
+    /// 銘柄のコレクション（XMLファイルに保存する）
+    /// </summary>
+    public class PriceItemCollection
+    {
+        /// <summary>銘柄のコレクション</summary>
+        public List<PriceItem> Collection
+        {
+            get { return _collection; }
+            set { _collection = value; }
+        }
+
+        private List<PriceItem> _collection = new List<PriceItem>();
+
+        /// <summary>
+        /// 名前の銘柄を返す。なければnull
+        /// </summary>
+        public PriceItem this[string name]
+        {
+            get { return _collection.FirstOrDefault(x => x.Name == name); }
+        }
+
+        /// <summary>
+        /// 全銘柄の価格を更新する
+        /// </summary>
+        public void Update()
+        {
+            foreach (var item in _collection)
+            {
+                item.Update();
+            }
+        }
+
+        /// <summary>
+        /// XMLファイルから読み込む
+        /// </summary>
+        public static PriceItemCollection Load(string path)
+        {
+            using (var stream = File.OpenRead(path))
+            {
+                return (PriceItemCollection)new XmlSerializer(typeof(PriceItemCollection)).Deserialize(stream);
+            }
+        }
+
+        /// <summary>
+        /// XMLファイルに保存する
+        /// </summary>
+        public void Save(string path)
+        {
+            using (var stream = File.Create(path))
+            {
+                new XmlSerializer(typeof(PriceItemCollection)).Serialize(stream, this);
+            }
+        }
+    }
+}
