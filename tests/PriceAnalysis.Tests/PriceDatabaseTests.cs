@@ -18,9 +18,10 @@ namespace PriceAnalysis.Tests
                 Assert.False(db.IsContainTable("T7203"));
                 db.CreateTable("T7203");
                 Assert.True(db.IsContainTable("T7203"));
-                Assert.Null(db.GetLastDate("T7203"));
 
                 db.AddData("T7203", TestPrices.Row(Day1.AddDays(2), 12, 13, 11, 12, false));
+                db.AddData("T7203", TestPrices.Row(Day1.AddDays(3), 40, 41, 39, 40, false));
+                Assert.Null(db.GetLastDate("T7203"));
                 db.AddData("T7203", TestPrices.Row(Day1, 10, 11, 9, 10, true));
                 db.AddData("T7203", TestPrices.Row(Day1.AddDays(1), 20, 21, 19, 20, true));
                 Assert.Equal(Day1.AddDays(1), db.GetLastDate("T7203"));
@@ -30,15 +31,15 @@ namespace PriceAnalysis.Tests
                 db.AddData("T7203", TestPrices.Row(Day1, 99, 99, 99, 99, true));
                 db.AddData("T7203", TestPrices.Row(Day1.AddDays(1), 99, 99, 99, 99, false), false);
 
-                var all = db.GetPriceDatas("T7203", Day1, Day1.AddDays(2), false);
-                Assert.Equal(new[] { Day1, Day1.AddDays(1), Day1.AddDays(2) }, all.Select(x => x.Tm));
-                Assert.Equal(new[] { 10.0, 20.0, 30.0 }, all.Select(x => x.Cl));
-                Assert.Equal(new[] { 11.0, 21.0, 31.0 }, all.Select(x => x.Hi));
-                Assert.Equal(3, all.Select(x => x.Id).Distinct().Count());
+                var all = db.GetPriceDatas("T7203", Day1, Day1.AddDays(3), false);
+                Assert.Equal(new[] { Day1, Day1.AddDays(1), Day1.AddDays(2), Day1.AddDays(3) }, all.Select(x => x.Tm));
+                Assert.Equal(new[] { 10.0, 20.0, 30.0, 40.0 }, all.Select(x => x.Cl));
+                Assert.Equal(new[] { 11.0, 21.0, 31.0, 41.0 }, all.Select(x => x.Hi));
+                Assert.Equal(4, all.Select(x => x.Id).Distinct().Count());
                 Assert.Equal(Day1.AddDays(2), db.GetLastDate("T7203"));
 
-                var range = db.GetPriceDatas("T7203", Day1.AddDays(1), Day1.AddDays(2), true);
-                Assert.Equal(new[] { 20.0, 30.0 }, range.Select(x => x.Cl));
+                var finals = db.GetPriceDatas("T7203", Day1.AddDays(1), Day1.AddDays(3), true);
+                Assert.Equal(new[] { 20.0, 30.0 }, finals.Select(x => x.Cl));
             }
             finally
             {

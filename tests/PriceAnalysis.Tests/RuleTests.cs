@@ -6,6 +6,7 @@ using System.Xml.Serialization;
 using PulginModelLib;
 using PriceAnalysis.Chart;
 using PriceAnalysis.Chart.CompareChart;
+using PriceAnalysis.Price;
 using Xunit;
 
 namespace PriceAnalysis.Tests
@@ -96,6 +97,29 @@ namespace PriceAnalysis.Tests
             Assert.Equal(CompareChartFieldEnum.Average, price.Field);
             var correl = Assert.IsType<CompareChartItemCorrel>(read.GetChartItem("相関"));
             Assert.Equal(new object[] { "S1", "S2", 5 }, new object[] { correl.PriceItemName1, correl.PriceItemName2, correl.Span });
+        }
+
+        [Fact]
+        public void ChartItemsGiveDatedValuesFromStoredPrices()
+        {
+            var day0 = new DateTime(2024, 1, 1);
+            TestPrices.NewDatabase().Dispose();
+            TestPrices.Store("S1", day0, 1, 2, 3, 4, 9);
+            TestPrices.Store("S2", day0, 2, 4, 6, 5);
+            var items = new PriceItemCollection();
+            items.Collection.Add(new PriceItem() { Name = "S1" });
+            items.Collection.Add(new PriceItem() { Name = "S2" });
+
+            var price = new CompareChartItemPrice() { PriceItemName = "S1", Field = CompareChartFieldEnum.Hi };
+            Assert.Equal(new[] { 3.0, 4.0 }, price.GetValues(items, day0.AddDays(1), day0.AddDays(2)).Values);
+
+            // windows of 3 rows on the days both items have; the first whole window ends on day 2
+            var correl = new CompareChartItemCorrel() { PriceItemName1 = "S1", PriceItemName2 = "S2", Span = 3 };
+            var values = correl.GetValues(items, day0, day0.AddDays(4));
+            Assert.Equal(new[] { day0.AddDays(2), day0.AddDays(3) }, values.Keys);
+            Assert.Equal(100, values.Values[0], 6);
+            Assert.Equal(50, values.Values[1], 6);
+            Assert.Single(correl.GetValues(items, day0.AddDays(3), day0.AddDays(4)));
         }
 
         [Fact]

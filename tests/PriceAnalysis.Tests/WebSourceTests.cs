@@ -74,7 +74,8 @@ namespace PriceAnalysis.Tests
             AssertRange(datas.Take(4).ToList(), true);
             var rate = datas.Last();
             Assert.False(rate.IsFinal);
-            Assert.Equal(First.AddDays(DateTime.Today.Day == 1 ? 4 : 5), rate.Tm);
+            // the latest row up to today
+            Assert.Equal(new[] { First.AddDays(5), DateTime.Today }.Min(), rate.Tm);
         }
 
         [Fact]

@@ -11,8 +11,6 @@ namespace PriceAnalysis.ForwardTest
     /// </summary>
     public class ForwardTestHost : IHost
     {
-        public string Name { get { return _model.Name; } }
-
         public TicketCollection Tickets { get { return _tikets; } }
 
         private IModel _model;

@@ -48,16 +48,5 @@ namespace PriceAnalysis.Price
                 return (PriceItemCollection)new XmlSerializer(typeof(PriceItemCollection)).Deserialize(stream);
             }
         }
-
-        /// <summary>
-        /// XMLファイルに保存する
-        /// </summary>
-        public void Save(string path)
-        {
-            using (var stream = File.Create(path))
-            {
-                new XmlSerializer(typeof(PriceItemCollection)).Serialize(stream, this);
-            }
-        }
     }
 }
