@@ -85,6 +85,14 @@ namespace PriceAnalysis.BackTest
 
         public void CloseOrder(ITicket ticket)
         {
+            CloseOrder(_tikets, ticket);
+        }
+
+        /// <summary>
+        /// Shared with ForwardTestHost.
+        /// </summary>
+        internal static void CloseOrder(TicketCollection _tikets, ITicket ticket)
+        {
             // An unfilled order is simply removed; a filled one is only marked CloseRequest and is
             // closed at the next day's open by UpdateTicket.
             if (ticket.Status == ETicketSts.OrderRequest)

@@ -53,14 +53,7 @@ namespace PriceAnalysis.ForwardTest
 
         public void CloseOrder(ITicket ticket)
         {
-            if (ticket.Status == ETicketSts.OrderRequest)
-            {
-                _tikets.Collection.Remove(ticket as Ticket);
-            }
-            else if (ticket.Status == ETicketSts.Position)
-            {
-                ((Ticket)ticket).Status = ETicketSts.CloseRequest;
-            }
+            BackTestHost.CloseOrder(_tikets, ticket);
         }
 
         public List<ITicket> GetTickets(ETicketSts status)
