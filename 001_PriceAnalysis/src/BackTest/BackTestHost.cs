@@ -69,6 +69,14 @@ namespace PriceAnalysis.BackTest
         /// </summary>
         public ITicket SendOrder(string symbole, OrderCmdEnum cmd, int vol, double price, double stopRelativePrice, double takeRelativePrice)
         {
+            return SendOrder(_tikets, symbole, cmd, vol, price, stopRelativePrice, takeRelativePrice);
+        }
+
+        /// <summary>
+        /// Shared with ForwardTestHost.
+        /// </summary>
+        internal static ITicket SendOrder(TicketCollection _tikets, string symbole, OrderCmdEnum cmd, int vol, double price, double stopRelativePrice, double takeRelativePrice)
+        {
             Ticket ticket = new Ticket();
             ticket.Status = ETicketSts.OrderRequest;
             ticket.Symbole = symbole;
@@ -111,6 +119,14 @@ namespace PriceAnalysis.BackTest
         }
 
         public List<ITicket> GetTickets(ETicketSts status)
+        {
+            return GetTickets(_tikets, status);
+        }
+
+        /// <summary>
+        /// Shared with ForwardTestHost.
+        /// </summary>
+        internal static List<ITicket> GetTickets(TicketCollection _tikets, ETicketSts status)
         {
             if (_tikets.Collection.Where(x => x.Status == status).Any())
             {

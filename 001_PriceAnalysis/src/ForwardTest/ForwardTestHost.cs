@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using PulginModelLib;
 using PriceAnalysis.BackTest;
 
@@ -37,18 +36,7 @@ namespace PriceAnalysis.ForwardTest
 
         public ITicket SendOrder(string symbole, OrderCmdEnum cmd, int vol, double price, double stopRelativePrice, double takeRelativePrice)
         {
-            var ticket = new Ticket()
-            {
-                Status = ETicketSts.OrderRequest,
-                Symbole = symbole,
-                OrderCommand = cmd,
-                Volum = vol,
-                OrderPrice = price,
-                StopRelativePrice = stopRelativePrice,
-                TakeRelativePrice = takeRelativePrice
-            };
-            _tikets.Collection.Add(ticket);
-            return ticket;
+            return BackTestHost.SendOrder(_tikets, symbole, cmd, vol, price, stopRelativePrice, takeRelativePrice);
         }
 
         public void CloseOrder(ITicket ticket)
@@ -58,7 +46,7 @@ namespace PriceAnalysis.ForwardTest
 
         public List<ITicket> GetTickets(ETicketSts status)
         {
-            return _tikets.Collection.Where(x => x.Status == status).Select(x => x as ITicket).ToList();
+            return BackTestHost.GetTickets(_tikets, status);
         }
 
         /// <summary>
