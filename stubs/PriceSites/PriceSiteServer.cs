@@ -117,7 +117,7 @@ namespace PriceSites
                     body = Encoding.ASCII.GetBytes("Not Found");
                 }
                 var header = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: " + contentType
-                    + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                    + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n");
                 stream.Write(header, 0, header.Length);
                 stream.Write(body, 0, body.Length);
                 stream.Flush();
