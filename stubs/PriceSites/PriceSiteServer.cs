@@ -226,8 +226,8 @@ namespace PriceSites
         private static string StockQuote(PriceRow row)
         {
             if (row == null) return null;
-            return Html("<table summary=\"株価\"><tbody><tr><td><b>15:00\n(" + row.Date.ToString("M/d", Invariant) + ")</b>"
-                + Number(row.Low) + "</td><td>0</td><td>0%</td>" + Cells(row.Close, row.Open, row.High) + "</tr></tbody></table>");
+            return Html("<table summary=\"株価\"><tbody><tr><td><b>15:00\n(" + row.Date.ToString("M/d", Invariant) + ")</b></td>"
+                + "<td>0</td><td>0%</td>" + Cells(row.Close, row.Open, row.High, row.Low) + "</tr></tbody></table>");
         }
 
         private static string ExchangeHistory(List<PriceRow> rows)

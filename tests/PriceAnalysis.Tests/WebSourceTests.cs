@@ -30,12 +30,21 @@ namespace PriceAnalysis.Tests
             {
                 for (int i = 0; i < 6; i++)
                 {
-                    lines.Add(code + "," + First.AddDays(i).ToString("yyyy-MM-dd") + "," + (1000 + i) + "," + (1010 + i) + "," + (990 + i) + "," + (1005.5 + i) + ",20000,1005");
+                    lines.Add(Line(code, First.AddDays(i), i));
                 }
+            }
+            if (DateTime.Today > First.AddDays(5))
+            {
+                lines.Add(Line("7203", DateTime.Today, 6));
             }
             File.WriteAllLines(csv, lines);
             _server = new PriceSiteServer(csv);
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + _server.Start(0) + "/");
+        }
+
+        private static string Line(string code, DateTime date, int i)
+        {
+            return code + "," + date.ToString("yyyy-MM-dd") + "," + (1000 + i) + "," + (1010 + i) + "," + (990 + i) + "," + (1005.5 + i) + ",20000,1005";
         }
 
         public void Dispose()
@@ -52,11 +61,17 @@ namespace PriceAnalysis.Tests
         }
 
         [Fact]
-        public void InfoseekGivesTheStockHistoryAcrossAMonthEnd()
+        public void InfoseekGivesTheStockHistoryThenTodaysQuote()
         {
             var datas = new Infoseek("7203").GetPriceDatas(From, To);
-            AssertRange(datas, true);
+            AssertRange(datas.Take(4).ToList(), true);
             Assert.Equal(new[] { 990.0 + 4, 1010.0 + 4, 20000 }, new[] { datas[3].Lo, datas[3].Hi, datas[3].Vol });
+            var quote = datas.Last();
+            Assert.False(quote.IsFinal);
+            Assert.Equal(DateTime.Today, quote.Tm);
+            // today's row of the CSV
+            var i = Math.Min((DateTime.Today - First).Days, 6);
+            Assert.Equal(new[] { 990.0 + i, 1010.0 + i, 1000.0 + i, 1005.5 + i }, new[] { quote.Lo, quote.Hi, quote.Op, quote.Cl });
         }
 
         [Fact]

@@ -220,10 +220,8 @@ namespace PriceAnalysis.WebService
                             from b in a.Descendants("tbody")
                             select new
                             {
-                                // The first cell holds both the date (inside the b element) and
-                                // the value read as Lo.
                                 tmBase = b.Descendants("td").ElementAt(0).Descendants("b").First().Value,
-                                lo = b.Descendants("td").ElementAt(0).Value,
+                                lo = b.Descendants("td").ElementAt(6).Value,
                                 rate = b.Descendants("td").ElementAt(3).Value,
                                 op = b.Descendants("td").ElementAt(4).Value,
                                 hi = b.Descendants("td").ElementAt(5).Value
