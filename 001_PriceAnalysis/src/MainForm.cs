@@ -40,11 +40,8 @@ namespace PriceAnalysis
         public MainForm()
         {
             var folder = AppDomain.CurrentDomain.BaseDirectory;
-            _priceItems = PriceItemCollection.Load(Path.Combine(folder, "PriceItems.xml"));
-            using (var stream = File.OpenRead(Path.Combine(folder, "CompareChartItems.xml")))
-            {
-                _chartItems = (CompareChartItemCollection)new XmlSerializer(typeof(CompareChartItemCollection)).Deserialize(stream);
-            }
+            _priceItems = LoadXml<PriceItemCollection>(Path.Combine(folder, "PriceItems.xml"));
+            _chartItems = LoadXml<CompareChartItemCollection>(Path.Combine(folder, "CompareChartItems.xml"));
 
             _backTestControler = new BackTestControler(_priceItems);
             _backTestControler.ChangedInfo += new EventHandler(backTestControler_ChangedInfo);
@@ -61,6 +58,17 @@ namespace PriceAnalysis
             if (comboBoxModel.Items.Count > 0)
             {
                 comboBoxModel.SelectedIndex = 0;
+            }
+        }
+
+        /// <summary>
+        /// XMLファイルから読み込む
+        /// </summary>
+        private static T LoadXml<T>(string path)
+        {
+            using (var stream = File.OpenRead(path))
+            {
+                return (T)new XmlSerializer(typeof(T)).Deserialize(stream);
             }
         }
 

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 
 namespace PriceAnalysis.Price
 {
@@ -35,17 +33,6 @@ namespace PriceAnalysis.Price
             foreach (var item in _collection)
             {
                 item.Update();
-            }
-        }
-
-        /// <summary>
-        /// XMLファイルから読み込む
-        /// </summary>
-        public static PriceItemCollection Load(string path)
-        {
-            using (var stream = File.OpenRead(path))
-            {
-                return (PriceItemCollection)new XmlSerializer(typeof(PriceItemCollection)).Deserialize(stream);
             }
         }
     }
