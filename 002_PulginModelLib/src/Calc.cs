@@ -8,15 +8,15 @@ namespace PulginModelLib
     {
         /// <summary>
         /// Returns the Pearson correlation scaled to a percentage, from -100 to 100. Pairs are
-        /// matched by index over values1.Count, so values2 needs at least as many items. Identical
-        /// series give 100.
+        /// matched by index over values1.Count, so values2 needs at least as many items; its extra
+        /// items are ignored. Identical series give 100.
         /// </summary>
         public static double Correl(List<double> values1, List<double> values2)
         {
             var ave1 = 0.0;
             var ave2 = 0.0;
             ave1 = values1.Average();
-            ave2 = values2.Average();
+            ave2 = values2.Take(values1.Count).Average();
 
             var crs = 0.0;
             var sum1 = 0.0;
