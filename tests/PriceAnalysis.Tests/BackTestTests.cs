@@ -120,6 +120,38 @@ namespace PriceAnalysis.Tests
         }
 
         [Fact]
+        public void AnOrderFilledInsideTheDayIsNotClosedAtThatDaysOpen()
+        {
+            // each order fills at 100 after an open beyond its stop or take level
+            var tickets = Run((host, day) =>
+            {
+                if (day != 0) return;
+                host.SendOrder("T1", OrderCmdEnum.BuyLimit, 1, 100, 0, 3);
+                host.SendOrder("T1", OrderCmdEnum.SellStop, 1, 100, 3, 0);
+            }, new double[] { 105, 106, 95, 100 });
+            tickets.AddRange(Run((host, day) =>
+            {
+                if (day != 0) return;
+                host.SendOrder("T1", OrderCmdEnum.SellLimit, 1, 100, 0, -3);
+                host.SendOrder("T1", OrderCmdEnum.BuyStop, 1, 100, -3, 0);
+            }, new double[] { 95, 105, 94, 100 }));
+
+            Assert.All(tickets, x => Assert.Equal(100, x.AgreementPrice));
+            Assert.Equal(new[] { 103.0, 103, 97, 97 }, tickets.Select(x => x.ClosePrice));
+        }
+
+        [Fact]
+        public void PriceIsReadShiftDaysBeforeTheTestDay()
+        {
+            TestPrices.NewDatabase().Dispose();
+            TestPrices.Store("T1", Day0, 100, 101, 102, 103);
+            var price = new BackTestPrice() { PriceItems = Items("T1"), CurDate = Day0.AddDays(3) };
+
+            Assert.Equal(101, price.GetData("T1", DataTypeEnum.Close, 2));
+            Assert.Equal(new[] { 100.0, 101 }, price.GetDatas("T1", DataTypeEnum.Close, 2, 2));
+        }
+
+        [Fact]
         public void ControlerRunsTheExampleModelOverEveryAllowedCombination()
         {
             TestPrices.NewDatabase().Dispose();

@@ -216,6 +216,9 @@ namespace PriceAnalysis.BackTest
 
             foreach (Ticket ticket in _tikets.Collection)
             {
+                // 場中に指値で約定した日は、寄値は約定より前の価格なので決済に使わない
+                bool isFilledInDay = false;
+
                 #region 約定処理
 
                 if (ticket.Status == ETicketSts.OrderRequest)
@@ -255,6 +258,7 @@ namespace PriceAnalysis.BackTest
                                     ticket.AgreementPrice = ticket.OrderPrice;
                                     ticket.OrderDate = new DateTime(_curDate.Ticks);
                                     ticket.Status = ETicketSts.Position;
+                                    isFilledInDay = true;
                                 }
                                 break;
                             }
@@ -280,6 +284,7 @@ namespace PriceAnalysis.BackTest
                                     ticket.AgreementPrice = ticket.OrderPrice;
                                     ticket.OrderDate = new DateTime(_curDate.Ticks);
                                     ticket.Status = ETicketSts.Position;
+                                    isFilledInDay = true;
                                 }
                                 break;
                             }
@@ -310,7 +315,7 @@ namespace PriceAnalysis.BackTest
                             {
                                 //ストップロス売りのため現在値の方が小さい場合は現在値、
                                 //ストップ値が範囲内の時はストップ値
-                                if (pb1 <= stopValue)
+                                if (!isFilledInDay && pb1 <= stopValue)
                                 {
                                     ticket.ClosePrice = pb1;
                                     ticket.CloseDate = new DateTime(_curDate.Ticks);
@@ -330,7 +335,7 @@ namespace PriceAnalysis.BackTest
                             {
                                 //ストップロス買いのため現在値の方が大きい場合は現在値、
                                 //ストップ値が範囲内の時はストップ値
-                                if (pb1 >= stopValue)
+                                if (!isFilledInDay && pb1 >= stopValue)
                                 {
                                     ticket.ClosePrice = pb1;
                                     ticket.CloseDate = new DateTime(_curDate.Ticks);
@@ -370,7 +375,7 @@ namespace PriceAnalysis.BackTest
                             {
                                 //Take売りのため現在値の方が大きい場合は現在値、
                                 //Take値が範囲内の時はTake値
-                                if (pb1 >= takeValue)
+                                if (!isFilledInDay && pb1 >= takeValue)
                                 {
                                     ticket.ClosePrice = pb1;
                                     ticket.CloseDate = new DateTime(_curDate.Ticks);
@@ -390,7 +395,7 @@ namespace PriceAnalysis.BackTest
                             {
                                 //Take買いのため現在値の方が小さい場合は現在値、
                                 //Take値が範囲内の時はTake値
-                                if (pb1 <= takeValue)
+                                if (!isFilledInDay && pb1 <= takeValue)
                                 {
                                     ticket.ClosePrice = pb1;
                                     ticket.CloseDate = new DateTime(_curDate.Ticks);

@@ -49,9 +49,9 @@ namespace PriceAnalysis.ForwardTest
     {
       List<double> result = new List<double>();
 
-      // shift is in calendar days back from now, not in trading rows.
+      // The window ends shift calendar days back from now (not trading rows).
       DateTime fromDate = Now.AddDays(-shift);
-      DateTime toDate = Now;
+      DateTime toDate = fromDate;
 
       List<PriceData> actualPrices = new List<PriceData>();
       // The window is widened one day at a time, up to 1000 tries, until exactly count rows come
