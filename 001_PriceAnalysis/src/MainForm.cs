@@ -135,6 +135,10 @@ namespace PriceAnalysis
             labelBackTestStatus.Text = _backTestControler.CompletedCount + " / " + _backTestControler.PatternCount;
             if (_backTestControler.ExecStatus == BackTestControler.ExecStatusEnum.Completed)
             {
+                if (_backTestControler.Error != null)
+                {
+                    labelBackTestStatus.Text += " 失敗: " + _backTestControler.Error.Message;
+                }
                 foreach (var result in _backTestControler.ResultStock)
                 {
                     listBoxResult.Items.Add(new ResultItem(result));
@@ -197,7 +201,7 @@ namespace PriceAnalysis
             if (_forwardTestControler.ExecStatus == ForwardTestControler.ExecStatusEnum.Completed)
             {
                 _forwardTestHost = null;
-                labelForwardStatus.Text = "停止";
+                labelForwardStatus.Text = _forwardTestControler.Error != null ? "停止: " + _forwardTestControler.Error.Message : "停止";
             }
         }
         #endregion

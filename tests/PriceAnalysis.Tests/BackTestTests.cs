@@ -176,6 +176,24 @@ namespace PriceAnalysis.Tests
         }
 
         [Fact]
+        public void ControlerTellsTheErrorOfAFailedTest()
+        {
+            // the example model reads Stock7203, which these items lack
+            TestPrices.NewDatabase().Dispose();
+            var controler = new BackTestControler(Items("T1"));
+            var completed = new ManualResetEvent(false);
+            controler.ChangedInfo += (sender, e) =>
+            {
+                if (controler.ExecStatus == BackTestControler.ExecStatusEnum.Completed) completed.Set();
+            };
+
+            controler.StartTest("MovingAverageCross", Day0, Day0.AddDays(5));
+            Assert.True(completed.WaitOne(60000));
+
+            Assert.IsType<NullReferenceException>(controler.Error);
+        }
+
+        [Fact]
         public void ForwardTestUpdatesItsHostsUntilStopped()
         {
             TestPrices.NewDatabase().Dispose();

@@ -83,6 +83,14 @@ namespace PriceAnalysis.BackTest
     }
 
     /// <summary>
+    /// 最後のテストで発生した例外（正常に終了した時はnull）
+    /// </summary>
+    public Exception Error
+    {
+      get { return _error; }
+    }
+
+    /// <summary>
     /// モデル名一覧を返す
     /// </summary>
     public List<String> ModelNames
@@ -135,6 +143,7 @@ namespace PriceAnalysis.BackTest
     private BackTestPrice _backTestPrice = new BackTestPrice();
     private BackgroundWorker _backgroundWorker = null;
     private ExecStatusEnum _execStatus = ExecStatusEnum.Init;
+    private Exception _error = null;
     private DateTime _fromDate = new DateTime();
     private DateTime _toDate = new DateTime();
     private string _selectedModelName = string.Empty;
@@ -255,6 +264,7 @@ namespace PriceAnalysis.BackTest
       object sender, RunWorkerCompletedEventArgs e)
     {
       // テスト終了
+      this._error = e.Error;
       this._execStatus = ExecStatusEnum.Completed;
 
       OnChangeInfo(null);

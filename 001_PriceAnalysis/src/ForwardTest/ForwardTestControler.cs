@@ -33,6 +33,14 @@ namespace PriceAnalysis.ForwardTest
         {
             get { return _fowardTestItems; }
         }
+        private Exception _error = null;
+        /// <summary>
+        /// 処理を止めた例外（停止で終了した時はnull）
+        /// </summary>
+        public Exception Error
+        {
+            get { return _error; }
+        }
         private BackgroundWorker _backgroundWorker = null;
 
         private ForwardTestPrice _price;
@@ -124,10 +132,11 @@ namespace PriceAnalysis.ForwardTest
 
         /// <summary>
         /// Runs after a cancel or an exception in DoWork; listeners are told once more so they can
-        /// see the Completed status.
+        /// see the Completed status and the Error.
         /// </summary>
         private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            _error = e.Error;
             _execStatus = ExecStatusEnum.Completed;
             OnChangeInfo(null);
         }
