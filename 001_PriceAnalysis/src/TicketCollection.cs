@@ -101,8 +101,8 @@ namespace PriceAnalysis
             {
                 get
                 {
-                    // Max throws InvalidOperationException when no ticket is closed.
-                    return _collection.Where(x=>x.Status == ETicketSts.Closed).Select(x => x.RetPrice).Max();
+                    // 0 when no ticket is closed.
+                    return _collection.Where(x=>x.Status == ETicketSts.Closed).Select(x => x.RetPrice).DefaultIfEmpty().Max();
                 }
             }
 
@@ -111,8 +111,8 @@ namespace PriceAnalysis
             {
                 get
                 {
-                    // Min throws InvalidOperationException when no ticket is closed.
-                    return _collection.Where(x => x.Status == ETicketSts.Closed).Select(x => x.RetPrice).Min();
+                    // 0 when no ticket is closed.
+                    return _collection.Where(x => x.Status == ETicketSts.Closed).Select(x => x.RetPrice).DefaultIfEmpty().Min();
                 }
             }
             [DisplayName("Самая большая просадка")]

@@ -77,6 +77,15 @@ namespace PriceAnalysis.Tests
             Assert.Equal(-40, tickets.LostMax);
             Assert.Equal(-40, tickets.DrawDownMax);
         }
+
+        [Fact]
+        public void BestAndWorstTradesAreZeroWithoutAClosedTicket()
+        {
+            var tickets = new TicketCollection();
+            tickets.Collection.Add(new Ticket() { OrderCommand = OrderCmdEnum.Buy, Volum = 2, AgreementPrice = 100, Status = ETicketSts.Position });
+            Assert.Equal(0, tickets.WinMax);
+            Assert.Equal(0, tickets.LostMax);
+        }
     }
 
     public class ChartTests
