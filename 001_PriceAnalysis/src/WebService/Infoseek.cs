@@ -200,11 +200,10 @@ namespace PriceAnalysis.WebService
         {
             string uri = _baseHrefReal + _code + "/schart/";
 
-            var wreq = new WebClient();
-            Stream stream = wreq.OpenRead(uri);
-            StreamReader readerB = new StreamReader(stream, Encoding.GetEncoding("euc-jp"));
-
             XDocument doc;
+            using (var wreq = new WebClient())
+            using (Stream stream = wreq.OpenRead(uri))
+            using (StreamReader readerB = new StreamReader(stream, Encoding.GetEncoding("euc-jp")))
             using (var reader = new Sgml.SgmlReader()
             {
                 DocType = "HTML",

@@ -49,12 +49,11 @@ namespace PriceAnalysis.WebService
                 + "&k=d";
 
 
-            var wreq = new WebClient();
-            Stream stream = wreq.OpenRead(uri);
-            // The page is decoded as EUC-JP before the HTML parser sees it.
-            StreamReader readerB = new StreamReader(stream, Encoding.GetEncoding("euc-jp"));
-
             XDocument doc;
+            // The page is decoded as EUC-JP before the HTML parser sees it.
+            using (var wreq = new WebClient())
+            using (Stream stream = wreq.OpenRead(uri))
+            using (StreamReader readerB = new StreamReader(stream, Encoding.GetEncoding("euc-jp")))
             using (var reader = new Sgml.SgmlReader()
             {
                 DocType = "HTML",
@@ -114,11 +113,10 @@ namespace PriceAnalysis.WebService
         {
             string uri = _baseHrefReal + "?fx=" + _code;
 
-            var wreq = new WebClient();
-            Stream stream = wreq.OpenRead(uri);
-            StreamReader readerB = new StreamReader(stream, Encoding.GetEncoding("euc-jp"));
-
             XDocument doc;
+            using (var wreq = new WebClient())
+            using (Stream stream = wreq.OpenRead(uri))
+            using (StreamReader readerB = new StreamReader(stream, Encoding.GetEncoding("euc-jp")))
             using (var reader = new Sgml.SgmlReader()
             {
                 DocType = "HTML",

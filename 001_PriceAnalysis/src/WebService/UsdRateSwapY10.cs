@@ -25,10 +25,13 @@ namespace PriceAnalysis.WebService
         public override System.Collections.Generic.List<Price.PriceData> GetPriceDatas(DateTime fromDate, DateTime toDate)
         {
             List<Price.PriceData> l = new List<Price.PriceData>();
-            System.Net.WebClient wc = new System.Net.WebClient();
+            string data;
             // The full file is downloaded on every call; the date range only filters the parsed
             // lines afterwards.
-            string data = wc.DownloadString(_baseHref);
+            using (System.Net.WebClient wc = new System.Net.WebClient())
+            {
+                data = wc.DownloadString(_baseHref);
+            }
             string[] split = data.Split('\n');
             foreach (string str in split)
             {
@@ -61,8 +64,6 @@ namespace PriceAnalysis.WebService
                     continue;
                 l.Add(pd);
             }
-            // Dispose is reached only when no exception is thrown before it.
-            wc.Dispose();
             return  l;
         }
 

@@ -147,10 +147,11 @@ namespace PriceAnalysis.WebService
 
 			// ウエブサイトから取得
 			System.Xml.Linq.XDocument xdoc;
-			var stream = (new WebClient()).OpenRead(href);
 			// The page is decoded as EUC-JP and then turned into XML by SgmlReader, which
 			// lower-cases tag names so the "table", "tr" and "td" lookups match.
-			var sr = new System.IO.StreamReader(stream, Encoding.GetEncoding("euc-jp"));
+			using (var client = new WebClient())
+			using (var stream = client.OpenRead(href))
+			using (var sr = new System.IO.StreamReader(stream, Encoding.GetEncoding("euc-jp")))
 			using (Sgml.SgmlReader sgmlReader = new Sgml.SgmlReader())
 			{
 				sgmlReader.DocType = "HTML";
