@@ -86,6 +86,7 @@ namespace PriceAnalysis.Price
         {
             OleDbCommand cmd = new OleDbCommand(sql, _con, _trn);
             cmd.ExecuteNonQuery();
+            cmd.Dispose();
 
             return true;
         }
@@ -95,6 +96,7 @@ namespace PriceAnalysis.Price
             OleDbCommand cmd = new OleDbCommand(sql, _con, _trn);
             cmd.Parameters.AddRange(parameters);
             cmd.ExecuteNonQuery();
+            cmd.Dispose();
 
             return true;
         }
@@ -186,8 +188,8 @@ namespace PriceAnalysis.Price
                 for (int j = 0; j < dt.Columns.Count; j++)
                 {
                     // Matches the name against every column of the schema row, not just the table
-                    // name column, and the comparison is case-sensitive.
-                    if (dr[j].ToString().CompareTo(tableName) == 0)
+                    // name column, ignoring case as Jet does.
+                    if (string.Compare(dr[j].ToString(), tableName, true) == 0)
                     {
                         return true;
                     }
@@ -385,7 +387,6 @@ namespace PriceAnalysis.Price
                 PriceData data = new PriceData();
                 DataRow row = dt.Rows[i];
                 // Casts assume no NULL columns; a NULL field would throw InvalidCastException.
-                // IsFinal is not read back.
                 data.Id = (int)row["Id"];
                 data.Tm = (DateTime)row["Tm"];
 
@@ -395,6 +396,7 @@ namespace PriceAnalysis.Price
                 data.Cl = (double)row["Cl"];
                 data.Vol = (double)row["Vol"];
                 data.Adj = (double)row["Adj"];
+                data.IsFinal = (bool)row["IsFinal"];
 
                 retData.Add(data);
             }
