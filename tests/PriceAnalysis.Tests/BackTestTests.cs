@@ -151,6 +151,20 @@ namespace PriceAnalysis.Tests
             Assert.Equal(new[] { 100.0, 101 }, price.GetDatas("T1", DataTypeEnum.Close, 2, 2));
         }
 
+        /// <summary>
+        /// Starts the example model over the days and waits until the controler has completed.
+        /// </summary>
+        private static void RunExampleModel(BackTestControler controler, DateTime fromDate, DateTime toDate)
+        {
+            var completed = new ManualResetEvent(false);
+            controler.ChangedInfo += (sender, e) =>
+            {
+                if (controler.ExecStatus == BackTestControler.ExecStatusEnum.Completed) completed.Set();
+            };
+            controler.StartTest("MovingAverageCross", fromDate, toDate);
+            Assert.True(completed.WaitOne(60000));
+        }
+
         [Fact]
         public void ControlerRunsTheExampleModelOverEveryAllowedCombination()
         {
@@ -158,17 +172,12 @@ namespace PriceAnalysis.Tests
             var closes = Enumerable.Range(0, 60).Select(i => 100 + 10 * Math.Sin(i / 5.0)).ToArray();
             TestPrices.Store("Stock7203", Day0, closes);
             var controler = new BackTestControler(Items("Stock7203"));
-            var completed = new ManualResetEvent(false);
-            controler.ChangedInfo += (sender, e) =>
-            {
-                if (controler.ExecStatus == BackTestControler.ExecStatusEnum.Completed) completed.Set();
-            };
 
             Assert.Equal(new[] { "MovingAverageCross" }, controler.ModelNames);
             Assert.Equal(9, controler.PatternCount);
-            controler.StartTest("MovingAverageCross", Day0.AddDays(20), Day0.AddDays(60));
-            Assert.True(completed.WaitOne(60000));
+            RunExampleModel(controler, Day0.AddDays(20), Day0.AddDays(60));
 
+            Assert.Null(controler.Error);
             Assert.Equal(9, controler.CompletedCount);
             Assert.Equal(9, controler.ResultStock.Count);
             Assert.All(controler.ResultStock, x => Assert.True(x.Parameters["Short"] < x.Parameters["Long"]));
@@ -181,14 +190,7 @@ namespace PriceAnalysis.Tests
             // the example model reads Stock7203, which these items lack
             TestPrices.NewDatabase().Dispose();
             var controler = new BackTestControler(Items("T1"));
-            var completed = new ManualResetEvent(false);
-            controler.ChangedInfo += (sender, e) =>
-            {
-                if (controler.ExecStatus == BackTestControler.ExecStatusEnum.Completed) completed.Set();
-            };
-
-            controler.StartTest("MovingAverageCross", Day0, Day0.AddDays(5));
-            Assert.True(completed.WaitOne(60000));
+            RunExampleModel(controler, Day0, Day0.AddDays(5));
 
             Assert.IsType<NullReferenceException>(controler.Error);
         }
