@@ -4,7 +4,7 @@
 set -e
 cd "$(dirname "$0")"
 PORT=${PORT:-8089}
-dotnet build 001_PriceAnalysis -o out
+dotnet build PriceAnalysis -o out
 dotnet build examples/SampleModel -o out
 dotnet build stubs/PriceSites -o out/PriceSites
 mono out/PriceSites/PriceSites.exe "$PORT" stubs/PriceSites/prices.csv &
