@@ -27,7 +27,7 @@ namespace PriceAnalysis.BackTest
 
         private IModel _model;
         private ParameterCollection _params = new ParameterCollection();
-        private TicketCollection _tikets = new TicketCollection();
+        private TicketCollection _tickets = new TicketCollection();
 
         private ExecStatusEnum _execStatus = ExecStatusEnum.Init;
         private DateTime _curDate = new DateTime();
@@ -69,13 +69,13 @@ namespace PriceAnalysis.BackTest
         /// </summary>
         public ITicket SendOrder(string symbole, OrderCmdEnum cmd, int vol, double price, double stopRelativePrice, double takeRelativePrice)
         {
-            return SendOrder(_tikets, symbole, cmd, vol, price, stopRelativePrice, takeRelativePrice);
+            return SendOrder(_tickets, symbole, cmd, vol, price, stopRelativePrice, takeRelativePrice);
         }
 
         /// <summary>
         /// Shared with ForwardTestHost.
         /// </summary>
-        internal static ITicket SendOrder(TicketCollection _tikets, string symbole, OrderCmdEnum cmd, int vol, double price, double stopRelativePrice, double takeRelativePrice)
+        internal static ITicket SendOrder(TicketCollection tickets, string symbole, OrderCmdEnum cmd, int vol, double price, double stopRelativePrice, double takeRelativePrice)
         {
             Ticket ticket = new Ticket();
             ticket.Status = ETicketSts.OrderRequest;
@@ -86,33 +86,33 @@ namespace PriceAnalysis.BackTest
             ticket.StopRelativePrice = stopRelativePrice;
             ticket.TakeRelativePrice = takeRelativePrice;
 
-            _tikets.Collection.Add(ticket);
+            tickets.Collection.Add(ticket);
 
             return ticket;
         }
 
         public void CloseOrder(ITicket ticket)
         {
-            CloseOrder(_tikets, ticket);
+            CloseOrder(_tickets, ticket);
         }
 
         /// <summary>
         /// Shared with ForwardTestHost.
         /// </summary>
-        internal static void CloseOrder(TicketCollection _tikets, ITicket ticket)
+        internal static void CloseOrder(TicketCollection tickets, ITicket ticket)
         {
             // An unfilled order is simply removed; a filled one is only marked CloseRequest and is
             // closed at the next day's open by UpdateTicket.
             if (ticket.Status == ETicketSts.OrderRequest)
             {
-                _tikets.Collection.Remove(ticket as Ticket);
+                tickets.Collection.Remove(ticket as Ticket);
             }
             else if (ticket.Status == ETicketSts.Position)
             {
-                var list = _tikets.Collection.Where(x => x.Equals(ticket));
+                var list = tickets.Collection.Where(x => x.Equals(ticket));
                 if (list.Any())
                 {
-                    Ticket res = _tikets.Collection.Where(x => x.Equals(ticket)).First();
+                    Ticket res = tickets.Collection.Where(x => x.Equals(ticket)).First();
                     res.Status = ETicketSts.CloseRequest;
                 }
             }
@@ -120,17 +120,17 @@ namespace PriceAnalysis.BackTest
 
         public List<ITicket> GetTickets(ETicketSts status)
         {
-            return GetTickets(_tikets, status);
+            return GetTickets(_tickets, status);
         }
 
         /// <summary>
         /// Shared with ForwardTestHost.
         /// </summary>
-        internal static List<ITicket> GetTickets(TicketCollection _tikets, ETicketSts status)
+        internal static List<ITicket> GetTickets(TicketCollection tickets, ETicketSts status)
         {
-            if (_tikets.Collection.Where(x => x.Status == status).Any())
+            if (tickets.Collection.Where(x => x.Status == status).Any())
             {
-                return _tikets.Collection.Where(x => x.Status == status).Select(x => x as ITicket).ToList();
+                return tickets.Collection.Where(x => x.Status == status).Select(x => x as ITicket).ToList();
             }
             else
             {
@@ -159,7 +159,7 @@ namespace PriceAnalysis.BackTest
                 _price.CurDate = _curDate;
                 // Each combination gets a fresh ticket collection, so the collection stored in the
                 // previous result is not touched by later runs.
-                _tikets = new TicketCollection();
+                _tickets = new TicketCollection();
 
                 //バックテスト開始
                 _model.StartTest();
@@ -171,7 +171,7 @@ namespace PriceAnalysis.BackTest
 
                     // The model acts first and tickets are processed afterwards, so orders placed
                     // during Update are evaluated against the same day's prices.
-                    UpdateTicket(_tikets, _price, _curDate);
+                    UpdateTicket(_tickets, _price, _curDate);
 
                     // Every calendar day is stepped, weekends included; what a missing price
                     // returns depends on BackTestPrice.
@@ -190,7 +190,7 @@ namespace PriceAnalysis.BackTest
                 {
                     parDic.Add(csrKey, _params.Collection[csrKey].Value);
                 }
-                _resultStock.Add(new BackTestResult(_model.Name, parDic, _tikets));
+                _resultStock.Add(new BackTestResult(_model.Name, parDic, _tickets));
 
                 _completedItemCount++;
                 // Raised once per finished combination so a listener can read CompletedItemCount
@@ -206,15 +206,15 @@ namespace PriceAnalysis.BackTest
         /// <summary>
         /// Processes each ticket in a fixed order: fill, stop loss, take profit, then requested
         /// close. A ticket filled today can therefore also hit its stop or take on the same day.
-        /// Shared with ForwardTestHost; the parameters keep the names of the fields they replace.
+        /// Shared with ForwardTestHost.
         /// </summary>
-        internal static void UpdateTicket(TicketCollection _tikets, IPrice _price, DateTime _curDate)
+        internal static void UpdateTicket(TicketCollection tickets, IPrice price, DateTime curDate)
         {
-            double pb1 = 0;
-            double pb2 = 0;
-            double pb3 = 0;
+            double openPrice = 0;
+            double lowPrice = 0;
+            double highPrice = 0;
 
-            foreach (Ticket ticket in _tikets.Collection)
+            foreach (Ticket ticket in tickets.Collection)
             {
                 // 場中に指値で約定した日は、寄値は約定より前の価格なので決済に使わない
                 bool isFilledInDay = false;
@@ -229,9 +229,9 @@ namespace PriceAnalysis.BackTest
                         case OrderCmdEnum.Sel:
                             {
                                 //成行注文は寄値で約定
-                                pb1 = _price.GetData(ticket.Symbole, DataTypeEnum.Open, 0);
-                                ticket.AgreementPrice = pb1;
-                                ticket.OrderDate = new DateTime(_curDate.Ticks);
+                                openPrice = price.GetData(ticket.Symbole, DataTypeEnum.Open, 0);
+                                ticket.AgreementPrice = openPrice;
+                                ticket.OrderDate = new DateTime(curDate.Ticks);
                                 ticket.Status = ETicketSts.Position;
                                 break;
                             }
@@ -239,24 +239,24 @@ namespace PriceAnalysis.BackTest
                         case OrderCmdEnum.SellStop:
                             {
                                 //指値買・ストップロス売はオープンが指値と等しいか小さい時は寄値で約定する
-                                pb1 = _price.GetData(ticket.Symbole, DataTypeEnum.Open, 0);
+                                openPrice = price.GetData(ticket.Symbole, DataTypeEnum.Open, 0);
 
-                                pb2 = _price.GetData(ticket.Symbole, DataTypeEnum.Low, 0);
-                                pb3 = _price.GetData(ticket.Symbole, DataTypeEnum.High, 0);
+                                lowPrice = price.GetData(ticket.Symbole, DataTypeEnum.Low, 0);
+                                highPrice = price.GetData(ticket.Symbole, DataTypeEnum.High, 0);
 
                                 // Gap rule: if the open is already at or below the limit, the fill
                                 // is at the open, e.g. limit 100, open 98 gives 98; otherwise the
                                 // fill is at the limit when low to high covers it.
-                                if (pb1 <= ticket.OrderPrice)
+                                if (openPrice <= ticket.OrderPrice)
                                 {
-                                    ticket.AgreementPrice = pb1;
-                                    ticket.OrderDate = new DateTime(_curDate.Ticks);
+                                    ticket.AgreementPrice = openPrice;
+                                    ticket.OrderDate = new DateTime(curDate.Ticks);
                                     ticket.Status = ETicketSts.Position;
                                 }
-                                else if (pb2 <= ticket.OrderPrice && ticket.OrderPrice <= pb3)
+                                else if (lowPrice <= ticket.OrderPrice && ticket.OrderPrice <= highPrice)
                                 {
                                     ticket.AgreementPrice = ticket.OrderPrice;
-                                    ticket.OrderDate = new DateTime(_curDate.Ticks);
+                                    ticket.OrderDate = new DateTime(curDate.Ticks);
                                     ticket.Status = ETicketSts.Position;
                                     isFilledInDay = true;
                                 }
@@ -266,23 +266,23 @@ namespace PriceAnalysis.BackTest
                         case OrderCmdEnum.BuyStop:
                             {
                                 //指値売・ストップロス買はオープンが指値と等しいか大きい時は寄値で約定する
-                                pb1 = _price.GetData(ticket.Symbole, DataTypeEnum.Open, 0);
+                                openPrice = price.GetData(ticket.Symbole, DataTypeEnum.Open, 0);
 
-                                pb2 = _price.GetData(ticket.Symbole, DataTypeEnum.Low, 0);
-                                pb3 = _price.GetData(ticket.Symbole, DataTypeEnum.High, 0);
+                                lowPrice = price.GetData(ticket.Symbole, DataTypeEnum.Low, 0);
+                                highPrice = price.GetData(ticket.Symbole, DataTypeEnum.High, 0);
 
-                                if (pb1 >= ticket.OrderPrice)
+                                if (openPrice >= ticket.OrderPrice)
                                 {
                                     //価格の方が小さい時は現在値で
-                                    ticket.AgreementPrice = pb1;
-                                    ticket.OrderDate = new DateTime(_curDate.Ticks);
+                                    ticket.AgreementPrice = openPrice;
+                                    ticket.OrderDate = new DateTime(curDate.Ticks);
                                     ticket.Status = ETicketSts.Position;
                                 }
-                                else if (pb2 <= ticket.OrderPrice && ticket.OrderPrice <= pb3)
+                                else if (lowPrice <= ticket.OrderPrice && ticket.OrderPrice <= highPrice)
                                 {
                                     //価格が範囲内の時は指値価値
                                     ticket.AgreementPrice = ticket.OrderPrice;
-                                    ticket.OrderDate = new DateTime(_curDate.Ticks);
+                                    ticket.OrderDate = new DateTime(curDate.Ticks);
                                     ticket.Status = ETicketSts.Position;
                                     isFilledInDay = true;
                                 }
@@ -302,9 +302,9 @@ namespace PriceAnalysis.BackTest
                 if (ticket.StopRelativePrice != 0
                     && ticket.Status == ETicketSts.Position)
                 {
-                    pb1 = _price.GetData(ticket.Symbole, DataTypeEnum.Open, 0);
-                    pb2 = _price.GetData(ticket.Symbole, DataTypeEnum.Low, 0);
-                    pb3 = _price.GetData(ticket.Symbole, DataTypeEnum.High, 0);
+                    openPrice = price.GetData(ticket.Symbole, DataTypeEnum.Open, 0);
+                    lowPrice = price.GetData(ticket.Symbole, DataTypeEnum.Low, 0);
+                    highPrice = price.GetData(ticket.Symbole, DataTypeEnum.High, 0);
 
                     double stopValue = ticket.AgreementPrice + ticket.StopRelativePrice;
                     switch (ticket.OrderCommand)
@@ -315,16 +315,16 @@ namespace PriceAnalysis.BackTest
                             {
                                 //ストップロス売りのため現在値の方が小さい場合は現在値、
                                 //ストップ値が範囲内の時はストップ値
-                                if (!isFilledInDay && pb1 <= stopValue)
+                                if (!isFilledInDay && openPrice <= stopValue)
                                 {
-                                    ticket.ClosePrice = pb1;
-                                    ticket.CloseDate = new DateTime(_curDate.Ticks);
+                                    ticket.ClosePrice = openPrice;
+                                    ticket.CloseDate = new DateTime(curDate.Ticks);
                                     ticket.Status = ETicketSts.Closed;
                                 }
-                                else if (pb2 <= stopValue && stopValue <= pb3)
+                                else if (lowPrice <= stopValue && stopValue <= highPrice)
                                 {
                                     ticket.ClosePrice = stopValue;
-                                    ticket.CloseDate = new DateTime(_curDate.Ticks);
+                                    ticket.CloseDate = new DateTime(curDate.Ticks);
                                     ticket.Status = ETicketSts.Closed;
                                 }
                                 break;
@@ -335,16 +335,16 @@ namespace PriceAnalysis.BackTest
                             {
                                 //ストップロス買いのため現在値の方が大きい場合は現在値、
                                 //ストップ値が範囲内の時はストップ値
-                                if (!isFilledInDay && pb1 >= stopValue)
+                                if (!isFilledInDay && openPrice >= stopValue)
                                 {
-                                    ticket.ClosePrice = pb1;
-                                    ticket.CloseDate = new DateTime(_curDate.Ticks);
+                                    ticket.ClosePrice = openPrice;
+                                    ticket.CloseDate = new DateTime(curDate.Ticks);
                                     ticket.Status = ETicketSts.Closed;
                                 }
-                                else if (pb2 <= stopValue && stopValue <= pb3)
+                                else if (lowPrice <= stopValue && stopValue <= highPrice)
                                 {
                                     ticket.ClosePrice = stopValue;
-                                    ticket.CloseDate = new DateTime(_curDate.Ticks);
+                                    ticket.CloseDate = new DateTime(curDate.Ticks);
                                     ticket.Status = ETicketSts.Closed;
                                 }
                                 break;
@@ -356,13 +356,13 @@ namespace PriceAnalysis.BackTest
                 #region Take処理
 
                 // Stop loss is checked first, so when both levels fall inside the same day's range
-                // the stop wins, because a closed ticket is no longer Contracted.
+                // the stop wins, because a closed ticket is no longer in Position.
                 if (ticket.TakeRelativePrice != 0
                     && ticket.Status == ETicketSts.Position)
                 {
-                    pb1 = _price.GetData(ticket.Symbole, DataTypeEnum.Open, 0);
-                    pb2 = _price.GetData(ticket.Symbole, DataTypeEnum.Low, 0);
-                    pb3 = _price.GetData(ticket.Symbole, DataTypeEnum.High, 0);
+                    openPrice = price.GetData(ticket.Symbole, DataTypeEnum.Open, 0);
+                    lowPrice = price.GetData(ticket.Symbole, DataTypeEnum.Low, 0);
+                    highPrice = price.GetData(ticket.Symbole, DataTypeEnum.High, 0);
 
                     // Take level is the fill price plus the relative value, e.g. long filled at
                     // 100 with +10 takes at 110.
@@ -375,16 +375,16 @@ namespace PriceAnalysis.BackTest
                             {
                                 //Take売りのため現在値の方が大きい場合は現在値、
                                 //Take値が範囲内の時はTake値
-                                if (!isFilledInDay && pb1 >= takeValue)
+                                if (!isFilledInDay && openPrice >= takeValue)
                                 {
-                                    ticket.ClosePrice = pb1;
-                                    ticket.CloseDate = new DateTime(_curDate.Ticks);
+                                    ticket.ClosePrice = openPrice;
+                                    ticket.CloseDate = new DateTime(curDate.Ticks);
                                     ticket.Status = ETicketSts.Closed;
                                 }
-                                else if (pb2 <= takeValue && takeValue <= pb3)
+                                else if (lowPrice <= takeValue && takeValue <= highPrice)
                                 {
                                     ticket.ClosePrice = takeValue;
-                                    ticket.CloseDate = new DateTime(_curDate.Ticks);
+                                    ticket.CloseDate = new DateTime(curDate.Ticks);
                                     ticket.Status = ETicketSts.Closed;
                                 }
                                 break;
@@ -395,16 +395,16 @@ namespace PriceAnalysis.BackTest
                             {
                                 //Take買いのため現在値の方が小さい場合は現在値、
                                 //Take値が範囲内の時はTake値
-                                if (!isFilledInDay && pb1 <= takeValue)
+                                if (!isFilledInDay && openPrice <= takeValue)
                                 {
-                                    ticket.ClosePrice = pb1;
-                                    ticket.CloseDate = new DateTime(_curDate.Ticks);
+                                    ticket.ClosePrice = openPrice;
+                                    ticket.CloseDate = new DateTime(curDate.Ticks);
                                     ticket.Status = ETicketSts.Closed;
                                 }
-                                else if (pb2 <= takeValue && takeValue <= pb3)
+                                else if (lowPrice <= takeValue && takeValue <= highPrice)
                                 {
                                     ticket.ClosePrice = takeValue;
-                                    ticket.CloseDate = new DateTime(_curDate.Ticks);
+                                    ticket.CloseDate = new DateTime(curDate.Ticks);
                                     ticket.Status = ETicketSts.Closed;
                                 }
                                 break;
@@ -418,8 +418,8 @@ namespace PriceAnalysis.BackTest
                 // A close requested through CloseOrder is filled at the next processed day's open.
                 if (ticket.Status == ETicketSts.CloseRequest)
                 {
-                    ticket.CloseDate = _curDate;
-                    ticket.ClosePrice = _price.GetData(ticket.Symbole, DataTypeEnum.Open, 0);
+                    ticket.CloseDate = curDate;
+                    ticket.ClosePrice = price.GetData(ticket.Symbole, DataTypeEnum.Open, 0);
                     ticket.Status = ETicketSts.Closed;
 
                 }

@@ -10,12 +10,12 @@ namespace PriceAnalysis.ForwardTest
     /// </summary>
     public class ForwardTestHost : IHost
     {
-        public TicketCollection Tickets { get { return _tikets; } }
+        public TicketCollection Tickets { get { return _tickets; } }
 
         private IModel _model;
         private ForwardTestPrice _price;
         private ParameterCollection _params = new ParameterCollection();
-        private TicketCollection _tikets = new TicketCollection();
+        private TicketCollection _tickets = new TicketCollection();
 
         public ForwardTestHost(IModel model, ForwardTestPrice price)
         {
@@ -36,17 +36,17 @@ namespace PriceAnalysis.ForwardTest
 
         public ITicket SendOrder(string symbole, OrderCmdEnum cmd, int vol, double price, double stopRelativePrice, double takeRelativePrice)
         {
-            return BackTestHost.SendOrder(_tikets, symbole, cmd, vol, price, stopRelativePrice, takeRelativePrice);
+            return BackTestHost.SendOrder(_tickets, symbole, cmd, vol, price, stopRelativePrice, takeRelativePrice);
         }
 
         public void CloseOrder(ITicket ticket)
         {
-            BackTestHost.CloseOrder(_tikets, ticket);
+            BackTestHost.CloseOrder(_tickets, ticket);
         }
 
         public List<ITicket> GetTickets(ETicketSts status)
         {
-            return BackTestHost.GetTickets(_tikets, status);
+            return BackTestHost.GetTickets(_tickets, status);
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace PriceAnalysis.ForwardTest
         public void Update()
         {
             _model.Update();
-            BackTestHost.UpdateTicket(_tikets, _price, DateTime.Now);
+            BackTestHost.UpdateTicket(_tickets, _price, DateTime.Now);
         }
     }
 }
