@@ -52,9 +52,9 @@ namespace PriceAnalysis.Chart
         public void DecScale(int decValue)
         {
             _scale -= decValue;
-            if (_scale < 0)
+            if (_scale < _scaleMin)
             {
-                _scale = 0;
+                _scale = _scaleMin;
             }
         }
 
