@@ -160,11 +160,11 @@ namespace PriceAnalysis
                     // This is a fraction from 0 to 1, not a percent: 3 wins out of 4 closed trades
                     // give 0.75.
                     int tradeCount = TradeCount;
-                    int wonCounty = WinCount;
+                    int winCount = WinCount;
                     if (tradeCount == 0)
                         return 0;
                     else
-                        return ((double) wonCounty / (double) tradeCount) ;
+                        return ((double) winCount / tradeCount) ;
                 }
             }
 

@@ -130,7 +130,7 @@ namespace PriceAnalysis.BackTest
         {
             if (tickets.Collection.Where(x => x.Status == status).Any())
             {
-                return tickets.Collection.Where(x => x.Status == status).Select(x => x as ITicket).ToList();
+                return tickets.Collection.Where(x => x.Status == status).ToList<ITicket>();
             }
             else
             {
