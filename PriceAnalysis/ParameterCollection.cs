@@ -189,9 +189,8 @@ namespace PriceAnalysis
         /// <returns>次へ移動できたらtrue、できなかったらfalse</returns>
         public bool SetNextParamSub()
         {
-            bool result;
             //全パラメータで[現在値＋増分値＞最高値]の場合、次へ行けないのでfalseを返す
-            result = false;
+            bool result = false;
             // The first parameter in dictionary order changes fastest. Each one that would pass
             // Max wraps back to Min and carries into the next, and the rest are left as they are
             // once one has advanced. For example, with A from 1 to 2 by 1 and B from 0 to 1 by 1,

@@ -13,10 +13,8 @@ namespace PulginModelLib
         /// </summary>
         public static double Correl(List<double> values1, List<double> values2)
         {
-            var ave1 = 0.0;
-            var ave2 = 0.0;
-            ave1 = values1.Average();
-            ave2 = values2.Take(values1.Count).Average();
+            var ave1 = values1.Average();
+            var ave2 = values2.Take(values1.Count).Average();
 
             var crs = 0.0;
             var sum1 = 0.0;
@@ -29,9 +27,7 @@ namespace PulginModelLib
                 sum2 += (values2[i] - ave2) * (values2[i] - ave2);
             }
             // A constant series makes its sum zero, and the result becomes NaN or infinity.
-            var cor = (crs * 100) / Math.Sqrt(sum1) / Math.Sqrt(sum2);
-
-            return cor;
+            return (crs * 100) / Math.Sqrt(sum1) / Math.Sqrt(sum2);
         }
     }
 }

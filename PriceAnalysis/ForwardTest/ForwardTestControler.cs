@@ -95,8 +95,6 @@ namespace PriceAnalysis.ForwardTest
             var worker = (BackgroundWorker)sender;
             _execStatus = ExecStatusEnum.Exec;
 
-            var nDt = DateTime.Now;
-
             while (true)
             {
                 // Cancellation is checked only once per pass, so StopTest takes effect after the
@@ -106,8 +104,6 @@ namespace PriceAnalysis.ForwardTest
                     e.Cancel = true;
                     break;
                 }
-                var nDt2 = DateTime.Now;
-                var span = nDt2 - nDt;
                 _price.Update();
                 // Hosts update after prices so each sees the freshly fetched values; the list is
                 // enumerated without a lock, so changing it during a test can throw.

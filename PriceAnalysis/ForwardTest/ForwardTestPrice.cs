@@ -65,38 +65,30 @@ namespace PriceAnalysis.ForwardTest
 
       foreach (var itm in actualPrices)
       {
-        double value = 0;
         switch (type)
         {
           case DataTypeEnum.High:
-            value = itm.Hi;
-            result.Add(value);
+            result.Add(itm.Hi);
             break;
           case DataTypeEnum.Low:
-            value = itm.Lo;
-            result.Add(value);
+            result.Add(itm.Lo);
             break;
           case DataTypeEnum.Open:
-            value = itm.Op;
-            result.Add(value);
+            result.Add(itm.Op);
             break;
           case DataTypeEnum.Close:
-            value = itm.Cl;
-            result.Add(value);
+            result.Add(itm.Cl);
             break;
           case DataTypeEnum.Ajust:
-            value = itm.Adj;
-            result.Add(value);
+            result.Add(itm.Adj);
             break;
           case DataTypeEnum.Volume:
-            value = itm.Vol;
-            result.Add(value);
+            result.Add(itm.Vol);
             break;
           case DataTypeEnum.Median:
             // Med is the midpoint of high and low. For example, a high of 110 and a low of 100
             // gives 105.
-            value = (itm.Hi + itm.Lo) / 2;
-            result.Add(value);
+            result.Add((itm.Hi + itm.Lo) / 2);
             break;
         }
       }

@@ -173,9 +173,8 @@ namespace PriceAnalysis.Price
 
         private DataTable GetSchemaTable()
         {
-            DataTable dt = _con.GetOleDbSchemaTable(OleDbSchemaGuid.Tables,
+            return _con.GetOleDbSchemaTable(OleDbSchemaGuid.Tables,
                                     new object[] { null, null, null, "TABLE" });//取得するスキーマを指定
-            return dt;
         }
 
         public bool IsContainTable(string tableName)
@@ -232,9 +231,7 @@ namespace PriceAnalysis.Price
                 CreateParameter(OleDbType.Date, time),
                 CreateParameter(OleDbType.Boolean, isFinal) });
             // Jet returns COUNT(*) as Int32, which the cast relies on.
-            int rCount = (int)dt.Rows[0][0];
-
-            return rCount;
+            return (int)dt.Rows[0][0];
         }
 
         /// <summary>
@@ -414,9 +411,7 @@ namespace PriceAnalysis.Price
             {
                 // MAX over no rows yields one row holding DBNull, which the as-cast turns into
                 // null.
-                DateTime? ttt = dt.Rows[0][0] as System.DateTime?;
-
-                return ttt;
+                return dt.Rows[0][0] as DateTime?;
             }
 
             return null;

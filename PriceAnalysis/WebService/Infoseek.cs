@@ -264,8 +264,8 @@ namespace PriceAnalysis.WebService
             {
                 var dt = DateTime.Now;
                 var fdt = dt.AddDays(-10);
-                var ds = this.GetDatasSub(fdt, dt);
-                var dt2 = this.GetDataReal();
+                this.GetDatasSub(fdt, dt);
+                this.GetDataReal();
             }
             catch
             {
