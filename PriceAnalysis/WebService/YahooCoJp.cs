@@ -89,26 +89,26 @@ namespace PriceAnalysis.WebService
 			}
 			// The range is split into one request per calendar month. For example, Jan 20 to Mar 5
 			// becomes Jan 20-31, Feb 1-28/29 and Mar 1-5.
-			for (var x = fromDate.Year; x <= toDate.Year; x++)
+			for (var year = fromDate.Year; year <= toDate.Year; year++)
 			{
-				var fromMonth = (x == fromDate.Year) ? fromDate.Month : 1;
-				var toMonth = (x == toDate.Year) ? toDate.Month : 12;
-				for (var y = fromMonth; y <= toMonth; y++)
+				var fromMonth = (year == fromDate.Year) ? fromDate.Month : 1;
+				var toMonth = (year == toDate.Year) ? toDate.Month : 12;
+				for (var month = fromMonth; month <= toMonth; month++)
 				{
 					var fromDay = 1;
-					if (x == fromDate.Year && y == fromDate.Month)
+					if (year == fromDate.Year && month == fromDate.Month)
 					{
 						fromDay = fromDate.Day;
 					}
 
-					var toDay = DateTime.DaysInMonth(x, y);
-					if (x == toDate.Year && y == toDate.Month)
+					var toDay = DateTime.DaysInMonth(year, month);
+					if (year == toDate.Year && month == toDate.Month)
 					{
 						toDay = toDate.Day;
 					}
 					var tmpDatas = this.GetDatasSub(
-						new DateTime(x, y, fromDay),
-						new DateTime(x, y, toDay));
+						new DateTime(year, month, fromDay),
+						new DateTime(year, month, toDay));
 					if (tmpDatas != null)
 					{
 						result.AddRange(tmpDatas);
@@ -118,10 +118,10 @@ namespace PriceAnalysis.WebService
 
 			// The current row, if any, is appended after all historical rows. This class returns
 			// null here, so nothing is added.
-			var datas = GetDataReal();
-			if (datas != null)
+			var data = GetDataReal();
+			if (data != null)
 			{
-				result.Add(datas);
+				result.Add(data);
 			}
 
 			return result;
